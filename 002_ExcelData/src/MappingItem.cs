@@ -162,26 +162,26 @@ namespace ExcelData
                        
                     if (enumValue.Length>0)
                     {
-                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        for (int i = 0; i < enumValue.Length; i++)
                         {
-                            for (int i = 0; i < enumValue.Length; i++)
+                            string[] enumItem = enumValue[i].Split(new string[] { ":" },StringSplitOptions.RemoveEmptyEntries);
+                            if (enumItem.Length == 2)
                             {
-                                string[] enumItem = enumValue[i].Split(new string[] { ":" },StringSplitOptions.RemoveEmptyEntries);
-                                if (enumItem.Length == 2)
-                                {
 
-                                    if (enumItem[0].Trim().ToUpper() == value.ToUpper())
-                                    {
-                                        err = string.Empty;
-                                        return enumItem[1];
-                                    }
-                                }
-                                else if (enumItem.Length == 1)
+                                if (enumItem[0].Trim().ToUpper() == value.ToUpper())
                                 {
-                                    err = string.Format("字段<{0}>为枚举类型，但枚举项'{1}'没有值！", sourceField.FieldName,enumItem[0]);
-                                    return value;
+                                    err = string.Empty;
+                                    return enumItem[1];
                                 }
                             }
+                            else if (enumItem.Length == 1)
+                            {
+                                err = string.Format("字段<{0}>为枚举类型，但枚举项'{1}'没有值！", sourceField.FieldName,enumItem[0]);
+                                return value;
+                            }
+                        }
+                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        {
                             err = string.Format("字段<{0}>为枚举类型，但枚举项中没有找到'{1}'！", sourceField.FieldName,value);
                             return value;
                         }

@@ -74,8 +74,13 @@ namespace ExcelData
                     if (isEmptyRow < cloumnValues.Count)
                     {
                         string cmd = dataAccess.BuildSQLInsertCmd(targetTableName, cloumnNames.ToArray());
-                        DBHelper.TGlobal.DB.BuildParameters(cloumnNames.ToArray(), cloumnValues.ToArray());
+                        List<DbParameter> param = dataAccess.BuildParameters(cloumnNames.ToArray(), cloumnValues.ToArray());
                         cmds.Add(cmd);
+                        string errinfo = string.Empty;
+                        if (dataAccess.executeSQL(cmd, param, ref errinfo) > 0)
+                        {
+                            succTotal++;
+                        }
                     }
                 }
             }
@@ -272,8 +277,8 @@ namespace ExcelData
                         }
                         else
                         {
-                            List<string> cloumnNames = ObjectHelper.GetDataTableColumsList(sourceTable);
-                            List<object> cloumnValues = ObjectHelper.GetDataTableValuesList(sourceTable, i);
+                            List<string> cloumnNames = _mappingItem.mapList.ConvertAll(m => m.targetField.FieldName);
+                            List<object> cloumnValues = _mappingItem.mapList.ConvertAll(m => sourceTable.Rows[i][m.sourceField.FieldName]);
 
                             string sql1 = dataAccess.BuildSQLUpdateCmd(_mappingItem.TargetTableName, cloumnNames.ToArray(), conditionWhere);
 
@@ -306,8 +311,8 @@ namespace ExcelData
                         {
                             sourceTable.Rows[i]["操作判断"] = 1;
 
-                            List<string> cloumnNames = ObjectHelper.GetDataTableColumsList(sourceTable);
-                            List<object> cloumnValues = ObjectHelper.GetDataTableValuesList(sourceTable, i);
+                            List<string> cloumnNames = _mappingItem.mapList.ConvertAll(m => m.targetField.FieldName);
+                            List<object> cloumnValues = _mappingItem.mapList.ConvertAll(m => sourceTable.Rows[i][m.sourceField.FieldName]);
                             string sql1 = dataAccess.BuildSQLInsertCmd(_mappingItem.TargetTableName, cloumnNames.ToArray());
                             sourceTable.Rows[i]["SQL"] = sql1;
                             List<DbParameter> param3 = dataAccess.BuildParameters(cloumnNames.ToArray(), cloumnValues.ToArray());
@@ -463,7 +468,7 @@ namespace ExcelData
                     if (string.IsNullOrEmpty(convertErrtxt))
                     {
                         dr[map.sourceField.FieldName] = targetValue;
-                        return true;
+                        continue;
                     }
                     else
                     {
@@ -481,8 +486,9 @@ namespace ExcelData
                             object targetValue = map.ChangeValue(map.sourceField.DefaultValue, out convertErrtxt);
                             if (string.IsNullOrEmpty(convertErrtxt))
                             {
+                                dr.Table.Columns.Add(map.sourceField.FieldName, typeof(object));
                                 dr[map.sourceField.FieldName] = targetValue;
-                                return true;
+                                continue;
                             }
                             else
                             {
@@ -499,7 +505,7 @@ namespace ExcelData
                     if (string.IsNullOrEmpty(convertErrtxt2))
                     {
                         dr[map.sourceField.FieldName] = targetValue2;
-                        return true;
+                        continue;
                     }
                     else
                     {
