@@ -41,7 +41,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ReadsFirstSheet()
+        public void ReadsConfiguredSheet()
         {
             DataTable dt = icase.GetExcelSheet(Staff);
             Assert.Equal(4, dt.Rows.Count);
@@ -49,6 +49,8 @@ namespace Tests
             Assert.Equal(new DateTime(2021, 3, 1), dt.Rows[0]["入职日期"]);
             Assert.Equal(DBNull.Value, dt.Rows[1]["月工资"]);
             Assert.Null(icase.GetExcelSheet("nosuch.xlsx"));
+            icase.mappingItem.ExcelTableSheetName = "";
+            Assert.Equal("说明", icase.GetExcelSheet(Staff).TableName);
         }
 
         [Fact]
@@ -84,13 +86,28 @@ namespace Tests
             Assert.Equal(new object[] { 2, 2, 2, DBNull.Value }, Array.ConvertAll(dt.Select(), r => r["操作判断"]));
             Assert.Equal("成功!", dt.Rows[0]["结果"]);
             Assert.True(Has("工号=1001 AND 姓名='李四' AND 工资=6000 AND 性别='M'"));
+
+            db.executeSQL("DELETE FROM 员工 WHERE 工号=1002", null, ref errInfo);
+            dt = Checked();
+            dt.Columns.Add("操作");
+            dt.Rows[0]["操作"] = "d";
+            dt.Rows[1]["操作"] = "X";
+            Assert.Equal(new object[] { -1, 0, 2, DBNull.Value }, Array.ConvertAll(icase.AnalyseTableData(dt).Select(), r => r["操作判断"]));
+            Assert.False(Has("工号 IN (1001, 1002)"));
         }
 
         [Fact]
         public void BeginImportInsertsConvertedRows()
         {
-            Assert.Equal(4, icase.BeginImport(Staff, icase.GetExcelSheet(Staff)));
+            DataTable dt = icase.GetExcelSheet(Staff);
+            dt.Rows[0]["员工姓名"] = "2024-01-05 10:30:00";
+            dt.Rows[3]["入职日期"] = "x";
+            icase.mappingItem.mapList[1].targetField.Length = 15;
+            icase.mappingItem.mapList[3].targetField.DefaultValue = "";
+            Assert.Equal(3, icase.BeginImport(Staff, dt));
+            Assert.True(Has("工号=1001 AND 姓名='2024-01-05'"));
             Assert.True(Has("工号=1002 AND 工资=0 AND 入职日期 LIKE '2022-05-10%'"));
+            Assert.StartsWith(" 第4行 字段名: 入职日期 错误消息", icase.ErrInfo);
         }
 
         [Fact]
@@ -113,6 +130,17 @@ namespace Tests
             Mapping optionalNumber = map(2, 1, null);
             optionalNumber.sourceField.DefaultValue = "1.5";
             Assert.Equal(1.5, optionalNumber.ChangeValue("x", out err));
+            Assert.Equal("M", map(4, 1, "男:M|女:F").ChangeValue("男", out err));
+            //选填字段的默认值也无法转换时报错
+            Assert.Equal("女", map(4, 1, "男:M").ChangeValue("x", out err));
+            Assert.Equal("字段<f>为枚举类型，但枚举项中没有找到'女'！", err);
+            map(4, 1, "").ChangeValue("x", out err);
+            Assert.Equal("字段<f>为枚举类型，但没有找到枚举项！", err);
+            foreach (int type in new[] { 1, 2, 3 })
+            {
+                Assert.Equal("女", map(type, 1, null).ChangeValue("", out err));
+                Assert.EndsWith("时失败！", err);
+            }
         }
     }
 }

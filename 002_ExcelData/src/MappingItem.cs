@@ -91,7 +91,7 @@ namespace ExcelData
                     }
                     else
                     {
-                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0 || Equals(obj, sourceField.DefaultValue))//必要的字段, 或默认值也无法转换
                         {
                             err = string.Format("字段<{0}>转换成整数时失败！", sourceField.FieldName);
                             return obj;
@@ -119,7 +119,7 @@ namespace ExcelData
                     }
                     else
                     {
-                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0 || Equals(obj, sourceField.DefaultValue))//必要的字段, 或默认值也无法转换
                         {
                             err = string.Format("字段<{0}>转换成整数时失败！", sourceField.FieldName);
                             return obj;
@@ -146,7 +146,7 @@ namespace ExcelData
                     }
                     else
                     {
-                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0 || Equals(obj, sourceField.DefaultValue))//必要的字段, 或默认值也无法转换
                         {
                             err = string.Format("字段<{0}>转换成整数时失败！", sourceField.FieldName);
                             return obj;
@@ -180,7 +180,7 @@ namespace ExcelData
                                 return value;
                             }
                         }
-                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0 || Equals(obj, sourceField.DefaultValue))//必要的字段, 或默认值也无法转换
                         {
                             err = string.Format("字段<{0}>为枚举类型，但枚举项中没有找到'{1}'！", sourceField.FieldName,value);
                             return value;
@@ -192,7 +192,7 @@ namespace ExcelData
                     }
                     else
                     {
-                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0)//检查必要的字段是否为空
+                        if (sourceField.IsPrimary == 1 || sourceField.AllowNull == 0 || Equals(obj, sourceField.DefaultValue))//必要的字段, 或默认值也无法转换
                         {
                             err = string.Format("字段<{0}>为枚举类型，但没有找到枚举项！", sourceField.FieldName);
                             return obj;

@@ -84,8 +84,9 @@ namespace ExcelData
                     }
                 }
             }
-            catch (Exception )
+            catch (Exception exp)
             {
+                errInfo += exp.Message;
             }
             
             return succTotal;
@@ -120,7 +121,7 @@ namespace ExcelData
                                 {
                                     str = dt.ToString("yyyy-MM-dd");
                                 }
-                                dbValue = str.Substring(0, temp1.Length);
+                                dbValue = str.Substring(0, Math.Min(str.Length, temp1.Length));
 
                             }
                             else
@@ -133,7 +134,7 @@ namespace ExcelData
                             int tg = 0;
                             if (!int.TryParse(value.ToString().Trim(), out tg))
                             {
-                                tg = Convert.ToInt32(temp1.DefaultValue.Trim());
+                                int.TryParse(temp1.DefaultValue.Trim(), out tg);
                             }
                             dbValue = tg;
                         }
@@ -164,7 +165,7 @@ namespace ExcelData
                 }
                 catch (Exception exp)
                 {
-                    tgRow["__desc"] = string.Format(" 第" + Convert.ToString((i + 1)) + "行 字段名: {0} 错误消息{2}", temp0.FieldName.Trim(), exp.Message);
+                    errInfo += string.Format(" 第" + Convert.ToString((i + 1)) + "行 字段名: {0} 错误消息{1}", temp0.FieldName.Trim(), exp.Message);
                 }
             }
             return targetTable;
@@ -256,9 +257,9 @@ namespace ExcelData
                     if (dataAccess.hasRow(sql))//如果存在则判断是否删除，如果不是则更新
                     {
                         if (hasOperateColumn
-                            && sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "D"
-                            && sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "-"
-                            && sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "X")//切勿处理
+                            && (sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "D"
+                            || sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "-"
+                            || sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "X"))//切勿处理
                         {
                             string sql1 = dataAccess.BuildSQLDeleteCmd(_mappingItem.TargetTableName, conditionWhere);
 
@@ -300,9 +301,9 @@ namespace ExcelData
                     else//不存在则如果不是删除，则添加
                     {
                         if (hasOperateColumn
-                                && sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "D"
-                                && sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "-"
-                                && sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "X")//切勿处理
+                                && (sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "D"
+                                || sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "-"
+                                || sourceTable.Rows[i]["操作"].ToString().Trim().ToUpper() == "X"))//切勿处理
                         {
                             sourceTable.Rows[i]["操作判断"] = 0;
 
@@ -352,7 +353,10 @@ namespace ExcelData
             {
                 return null;
             }
-            _mappingItem.ExcelTableSheetName = sheetList[0];
+            if (!sheetList.Contains(_mappingItem.ExcelTableSheetName))
+            {
+                _mappingItem.ExcelTableSheetName = sheetList[0];
+            }
             DataTable dt = ExcelHelper.GetExcelData(fileName, _mappingItem.ExcelTableSheetName, true);
             return dt;
         }
