@@ -62,16 +62,16 @@ namespace ExcelData
                 //insert all
                 for (int j = 0; j < inserTable.Rows.Count; j++)
                 {
-                    int isEmptyRow = 0;
+                    int emptyCount = 0;
                     List<object> cloumnValues = ObjectHelper.GetDataTableValuesList(inserTable, j);
                     for (int i = 0; i < cloumnValues.Count; i++)
                     {
                         if (cloumnValues[i].ToString().Trim().Length < 1)
                         {
-                            isEmptyRow++;
+                            emptyCount++;
                         }
                     }
-                    if (isEmptyRow < cloumnValues.Count)
+                    if (emptyCount < cloumnValues.Count)
                     {
                         string cmd = dataAccess.BuildSQLInsertCmd(targetTableName, cloumnNames.ToArray());
                         List<DbParameter> param = dataAccess.BuildParameters(cloumnNames.ToArray(), cloumnValues.ToArray());
@@ -95,8 +95,8 @@ namespace ExcelData
         //transport the source table to the target table or SQL table structor  字段格式的不合法性先在这里转换
         private DataTable TransportTable(DataTable sourceTable, DataTable targetTable)
         {
-            Field temp1 = null;
-            Field temp0 = null;
+            Field targetField = null;
+            Field sourceField = null;
             int i = 0;
             for (i = 0; i < sourceTable.Rows.Count; i++)
             {
@@ -106,14 +106,14 @@ namespace ExcelData
                    
                     for (int j = 0; j < _mappingItem.mapList.Count; j++)
                     {
-                        temp1 = _mappingItem.mapList[j].targetField;
-                        temp0 = _mappingItem.mapList[j].sourceField;
-                        object value = sourceTable.Rows[i][temp0.FieldName.Trim()];
+                        targetField = _mappingItem.mapList[j].targetField;
+                        sourceField = _mappingItem.mapList[j].sourceField;
+                        object value = sourceTable.Rows[i][sourceField.FieldName.Trim()];
                         object dbValue = DBNull.Value;
-                        if (temp1.DataType == 0)//date
+                        if (targetField.DataType == 0)//string
                         {
                             string str = value.ToString().Trim();
-                            if (str.Length > temp1.Length && temp1.Length != -1)
+                            if (str.Length > targetField.Length && targetField.Length != -1)
                             {
                                 str = str.Replace("'", "''");
                                 DateTime dt;
@@ -121,7 +121,7 @@ namespace ExcelData
                                 {
                                     str = dt.ToString("yyyy-MM-dd");
                                 }
-                                dbValue = str.Substring(0, Math.Min(str.Length, temp1.Length));
+                                dbValue = str.Substring(0, Math.Min(str.Length, targetField.Length));
 
                             }
                             else
@@ -129,43 +129,43 @@ namespace ExcelData
                                 dbValue = str;
                             }
                         }
-                        else if (temp1.DataType == 1)//int
+                        else if (targetField.DataType == 1)//int
                         {
                             int tg = 0;
                             if (!int.TryParse(value.ToString().Trim(), out tg))
                             {
-                                int.TryParse(temp1.DefaultValue.Trim(), out tg);
+                                int.TryParse(targetField.DefaultValue.Trim(), out tg);
                             }
                             dbValue = tg;
                         }
-                        else if (temp1.DataType == 2)//double
+                        else if (targetField.DataType == 2)//double
                         {
                             double res = 0;
                             if (!double.TryParse(value.ToString().Trim(), out res))
                             {
-                                double.TryParse(temp1.DefaultValue.Trim(), out res);
+                                double.TryParse(targetField.DefaultValue.Trim(), out res);
                             }
                             dbValue = res;
                         }
-                        else if (temp1.DataType == 3)
+                        else if (targetField.DataType == 3)
                         {
                             DateTime dt = new DateTime(1900, 1, 1);
                             if (!DateTime.TryParse(value.ToString().Trim(), out dt))
                             {
-                                if (!DateTime.TryParse(temp1.DefaultValue, out dt))
+                                if (!DateTime.TryParse(targetField.DefaultValue, out dt))
                                 {
-                                    dt = Convert.ToDateTime(temp1.DefaultValue);
+                                    dt = Convert.ToDateTime(targetField.DefaultValue);
                                 }
                             }
                             dbValue = dt.ToString("yyyy-MM-dd");
                         }
-                        tgRow[temp1.FieldName.Trim()] = dbValue;
+                        tgRow[targetField.FieldName.Trim()] = dbValue;
                     }
                     targetTable.Rows.Add(tgRow);
                 }
                 catch (Exception exp)
                 {
-                    errInfo += string.Format(" 第" + Convert.ToString((i + 1)) + "行 字段名: {0} 错误消息{1}", temp0.FieldName.Trim(), exp.Message);
+                    errInfo += string.Format(" 第" + Convert.ToString((i + 1)) + "行 字段名: {0} 错误消息{1}", sourceField.FieldName.Trim(), exp.Message);
                 }
             }
             return targetTable;
@@ -177,21 +177,21 @@ namespace ExcelData
             DataTable tgTable = new DataTable();
             for (int i = 0; i < _mappingItem.mapList.Count; i++)
             {
-                Field dsd = _mappingItem.mapList[i].targetField;
+                Field targetField = _mappingItem.mapList[i].targetField;
                 Type cloumnType = typeof(string);
-                if (dsd.DataType == 1)//int
+                if (targetField.DataType == 1)//int
                 {
                     cloumnType = typeof(int);
                 }
-                else if (dsd.DataType == 2)//float
+                else if (targetField.DataType == 2)//float
                 {
                     cloumnType = typeof(double);
                 }
-                else if (dsd.DataType == 3)//datetime
+                else if (targetField.DataType == 3)//datetime
                 {
                     cloumnType = typeof(DateTime);
                 }
-                tgTable.Columns.Add(dsd.FieldName.Trim(), cloumnType);
+                tgTable.Columns.Add(targetField.FieldName.Trim(), cloumnType);
             }
             for (int j = 0; j < tgTable.Columns.Count; j++)
             {
@@ -433,11 +433,11 @@ namespace ExcelData
             for (int i = 0; i < sourceTable.Rows.Count; i++)
             {
                 DataRow currantRow = sourceTable.Rows[i];
-                string ss= string.Empty;
-                if (!CheckRow(currantRow, out ss))
+                string rowErrTxt = string.Empty;
+                if (!CheckRow(currantRow, out rowErrTxt))
                 {
                     sourceTable.Rows[i]["检查结果"] = 1;
-                    sourceTable.Rows[i]["错误原因"] = ss;
+                    sourceTable.Rows[i]["错误原因"] = rowErrTxt;
                 }
                 else
                 {
