@@ -6,7 +6,7 @@ using ExcelDataReader;
 
 namespace Utility
 {
-    public class ExcelHelper //读取 .xls / .xlsx 工作簿
+    public static class ExcelHelper //读取 .xls / .xlsx 工作簿
     {
         //工作表名称, 按工作簿中的顺序
         public static List<string> GetExcelSheets(string file)

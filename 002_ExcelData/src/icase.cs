@@ -57,7 +57,6 @@ namespace ExcelData
                 //transport the source table to the target table structor
                 DataTable newTargetTable = this.NewTargetTable();
                 DataTable inserTable = this.TransportTable(dt, newTargetTable);
-                List<string> cmds = new List<string>();
                 List<string> cloumnNames = ObjectHelper.GetDataTableColumsList(inserTable);
                 //insert all
                 for (int j = 0; j < inserTable.Rows.Count; j++)
@@ -75,7 +74,6 @@ namespace ExcelData
                     {
                         string cmd = dataAccess.BuildSQLInsertCmd(targetTableName, cloumnNames.ToArray());
                         List<DbParameter> param = dataAccess.BuildParameters(cloumnNames.ToArray(), cloumnValues.ToArray());
-                        cmds.Add(cmd);
                         string errinfo = string.Empty;
                         if (dataAccess.executeSQL(cmd, param, ref errinfo) > 0)
                         {
@@ -201,15 +199,14 @@ namespace ExcelData
         }
 
         //根据映射定义转换表格数据
-        public DataTable AnalyseTableData(DataTable _dt)
+        public DataTable AnalyseTableData(DataTable sourceTable)
         {
             //1 . find the key column
-            Mapping keyColumn = _mappingItem.GetPrimaryMapping(); ;
+            Mapping keyColumn = _mappingItem.GetPrimaryMapping();
             if (keyColumn == null)
             {
                 throw new Exception("配置文件中没有发现主键列！");
             }
-            DataTable sourceTable = _dt;
             
             //2 . Update Or Add
 
@@ -265,9 +262,8 @@ namespace ExcelData
 
                             sourceTable.Rows[i]["操作判断"] = -1;
                             sourceTable.Rows[i]["SQL"] = sql1;
-                            List<DbParameter> param1 = null;
                             string errinfo1 = string.Empty;
-                            if (dataAccess.executeSQL(sql1, param1, ref errinfo1) > 0)
+                            if (dataAccess.executeSQL(sql1, null, ref errinfo1) > 0)
                             {
                                 sourceTable.Rows[i]["结果"] = "成功!";
                             }
@@ -337,7 +333,6 @@ namespace ExcelData
 
         public DataTable GetExcelSheet(string fileName)
         {
-            ExcelHelper excelHelper = new ExcelHelper();
             if (_mappingItem.ExcelTableSheetName == "")
             {
                 _mappingItem.ExcelTableSheetName = "Sheet1";

@@ -7,7 +7,6 @@ namespace ScriptDLL
     {
         public double PrintScript(object obj, ScriptParamQuery scriptParamQuery)
         {
-            Valuation valuation = obj as Valuation; //计价单对象
             ValuationItem valuationItem = obj as ValuationItem; //计价项对象
             // Only a ValuationItem has the paper size and set count the formula needs, so other
             // objects are priced at 0.
