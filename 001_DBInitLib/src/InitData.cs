@@ -69,11 +69,11 @@ namespace DBInitLib
         {
             List<string> sqlList = new List<string>();
 
-            string[] step1 = sqls.Split(new string[] { "--BeginSQL" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] pieces = sqls.Split(new string[] { "--BeginSQL" }, StringSplitOptions.RemoveEmptyEntries);
             string sqlStr = string.Empty;
-            for (int i = 0; i < step1.Length; i++)
+            for (int i = 0; i < pieces.Length; i++)
             {
-                string sqlItem = step1[i].Trim();
+                string sqlItem = pieces[i].Trim();
                 if (sqlItem == "")
                 {
                     continue;
